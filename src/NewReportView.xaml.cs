@@ -1,0 +1,85 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using SampleApp.Helper;
+using SampleApp.ViewModels;
+using SampleApp.ViewModels.XBRLWcfReportService.ReportService;
+using SampleApp.ViewModels.Commands.Lib;
+using System.Windows.Controls.Primitives;
+
+namespace SampleApp
+{
+    /// <summary>
+    /// Interaction logic for NewReportView.xaml
+    /// </summary>
+    public partial class NewReportView : UserControl
+    {
+        private decimal taxonomyID;
+
+        public NewReportView()
+        {
+            InitializeComponent();
+            MainWindow mw = (MainWindow)Application.Current.MainWindow;
+            // Shares the first view model held by the main window's current window model, so this
+            // view reads the same lists.
+            this.DataContext = mw.mainWindow.currentWindowModel._ViewModel1;
+            reportings.SelectedIndex = 0;
+        }
+        /// <summary>
+        /// Reads every selector without null checks; the button is enabled by the code length
+        /// alone, so an empty date, template, period or type throws here.
+        /// </summary>
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            Window wind = Window.GetWindow(this);
+            MainWindow mainWindow = (MainWindow)wind;
+            ReportingFramework rf = (ReportingFramework)reportings.SelectedItem;
+            Template temp = (Template)templates.SelectedItem;
+            Period per = (Period)Periods.SelectedItem;
+            String dates = datePicker1.SelectedDate.Value.ToString("yyyy-MM-dd");
+            String st = atType.SelectedValue.ToString();
+            String licode = LEICode.Text;
+            mainWindow.CreateNewReport(rf.Code, temp.TemplateName, per , dates , st, licode);
+        }
+
+        private void Grid_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+        }
+
+        private void ComboBox_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+        }
+
+        private void ComboBox_DataContextChanged_1(object sender, DependencyPropertyChangedEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Enables the button once the code is longer than six characters; nothing disables it
+        /// again when the text gets shorter.
+        /// </summary>
+        private void LEICode_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            TextBox c = (TextBox)sender;
+            if (c.Text.Length > 6)
+                FormAtask.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Forces the first day of the month. Setting the date raises this handler again, and the
+        /// second pass stops because Day is then 1.
+        /// </summary>
+        private void datePicker1_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        {
+            DatePicker dp = (DatePicker)sender;
+            if (dp.SelectedDate == null)
+                return;
+            DateTime d = (DateTime)dp.SelectedDate;
+            if (d.Day != 1)
+            {
+                this.datePicker1.SelectedDate = new DateTime(d.Year, d.Month, 1);
+            }
+            
+        }
+    }
+}
