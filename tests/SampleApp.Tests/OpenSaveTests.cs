@@ -1,0 +1,139 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using SampleApp.ViewModels;
+using SampleApp.ViewModels.ProcessingLayers;
+using SampleApp.ViewModels.XBRLWcfReportService.ReportService;
+using Xunit;
+
+namespace SampleApp.Tests
+{
+    [Collection("server")]
+    public class OpenSaveTests
+    {
+        /// <summary>Opens a file as MainWindow.CreateOpenReportCommand does.</summary>
+        internal static DataGridDocumentViewModel Open(TestDialogs dialogs, string file, bool changeFlag = false, bool changedTemplateFlag = false)
+        {
+            MainWindowViewModel model = new MainWindowViewModel(dialogs) { FileName = file };
+            new LoadXmlFileContext(model, new ElementProcessingContext(model, new SchemaProcessingContext(model, null,
+                new ChangeTemplateProcessingContext(model, null, changeFlag, changedTemplateFlag)), file), file).ProcessDocument();
+            foreach (SampleApp.ViewModels.Commands.ICommand command in model.Commands)
+                command.Execute();
+            model.Commands.Clear();
+            model.NewFile();
+            return model.ActiveDocument;
+        }
+
+        internal static void Edit(DataRow row, int column, string value)
+        {
+            ReportTableCell cell = (ReportTableCell)row[column];
+            cell.BeginEdit();
+            cell.Value = value;
+            cell.EndEdit();
+        }
+
+        internal static string Content(DataGridDocumentViewModel document)
+        {
+            return string.Join("\n", document.Tables.Tables.Cast<DataTable>().SelectMany(t => t.Rows.Cast<DataRow>()
+                .Select(r => t.TableName + ": " + string.Join("|", r.ItemArray.Cast<ReportTableCell>().Select(c => c.Value)))));
+        }
+
+        private static string SaveAs(MainWindowViewModel model)
+        {
+            string file = Path.GetTempFileName();
+            ((TestDialogs)model.DialogProvider).NewFilePath = file;
+            model.SaveFileAs();
+            Assert.False(model.ActiveDocument.IsModified);
+            return file;
+        }
+
+        [Fact]
+        public void ASavedReportOpensWithTheSameValuesInTheSameRows()
+        {
+            TestDialogs dialogs = new TestDialogs();
+            MainWindowViewModel closed = dialogs.NewReport("COREP", "C_01.00");
+            Edit(closed.ActiveDocument.CurrentTable.Rows[0], 1, "1500");
+            Edit(closed.ActiveDocument.CurrentTable.Rows[0], 2, "12.5000");
+            Edit(closed.ActiveDocument.Tables.Tables["C_01.01"].Rows[0], 1, "0.1800");
+            MainWindowViewModel open = dialogs.NewReport("COREP", "C_06.02");
+            foreach (string key in new[] { "E1", "E2" })
+            {
+                dialogs.FillRow = row => { Edit(row, 0, key); Edit(row, 1, "Subjektas " + key); Edit(row, 3, "x2"); Edit(row, 4, "true"); };
+                open.ActiveDocument.AddRowCommand.Execute(null);
+            }
+            MainWindowViewModel openZ = dialogs.NewReport("FINREP", "F_20.04");
+            dialogs.NewZMember = "LT";
+            openZ.ActiveDocument.AddZMemberCommand.Execute(null);
+            Edit(openZ.ActiveDocument.CurrentTable.Rows[1], 1, "-20");
+
+            foreach (MainWindowViewModel model in new[] { closed, open, openZ })
+            {
+                DataGridDocumentViewModel reopened = Open(dialogs, SaveAs(model));
+                Assert.Equal(Content(model.ActiveDocument), Content(reopened));
+                Assert.Equal(model.ActiveDocument.TemplateName, reopened.TemplateName);
+                Assert.Equal("2026-03-01", reopened.DateValue);
+                Assert.Equal("529900T8BM49AURSDO55", reopened.LEICode);
+            }
+        }
+
+        [Fact]
+        public void ChangeDateAndChangeTemplateTakeTheDialogsChoicesWhenTheirFlagsAreSet()
+        {
+            TestDialogs dialogs = new TestDialogs { ChangedDateTime = new DateTime(2026, 6, 1), CheangedTemplate = "C_02.00" };
+            MainWindowViewModel model = dialogs.NewReport("COREP", "C_01.00");
+            Edit(model.ActiveDocument.CurrentTable.Rows[0], 1, "1500");
+            Edit(model.ActiveDocument.Tables.Tables["C_01.01"].Rows[0], 1, "0.1800");
+            string file = SaveAs(model);
+
+            DataGridDocumentViewModel newDate = Open(dialogs, file, true, false);
+            Assert.Equal("2026-06-01", newDate.DateValue);
+            Assert.Equal(Content(model.ActiveDocument), Content(newDate));
+
+            DataGridDocumentViewModel newTemplate = Open(dialogs, file, false, true);
+            Assert.Equal("C_02.00", newTemplate.TemplateName);
+            Assert.Equal("2026-03-01", newTemplate.DateValue);
+            Assert.Equal("C_02.00: 010 Bendras kapitalo pakankamumas|0.1800|\nC_02.00: 020 Rizikos pozicijų suma||", Content(newTemplate));
+        }
+
+        [Fact]
+        public void AFileThatIsNotAnInstanceOpensNoReport()
+        {
+            TestDialogs dialogs = new TestDialogs { FileToOpen = Path.GetTempFileName() };
+            File.WriteAllText(dialogs.FileToOpen, "<report/>");
+            MainWindowViewModel model = new MainWindowViewModel(dialogs);
+
+            model.OpenFile();
+
+            Assert.Empty(model.Documents);
+            Assert.Single(dialogs.Errors);
+            Assert.Empty(model.Commands);
+        }
+
+        [Fact]
+        public void ACancelledSaveDialogWritesNothingAndKeepsTheReportModified()
+        {
+            MainWindowViewModel model = new TestDialogs().NewReport("COREP", "C_01.00");
+            Edit(model.ActiveDocument.CurrentTable.Rows[0], 1, "1500");
+
+            model.SaveFile();
+
+            Assert.True(model.ActiveDocument.IsModified);
+            Assert.Null(model.ActiveDocument.FilePath);
+        }
+
+        [Fact]
+        public void SaveAllWritesEachReportToItsOwnFile()
+        {
+            TestDialogs dialogs = new TestDialogs();
+            MainWindowViewModel model = dialogs.NewReport("COREP", "C_01.00");
+            string file = SaveAs(model);
+            Edit(model.ActiveDocument.CurrentTable.Rows[0], 1, "7");
+
+            model.SaveAllFiles();
+
+            Assert.False(model.ActiveDocument.IsModified);
+            Assert.Equal(Content(model.ActiveDocument), Content(Open(dialogs, file)));
+        }
+    }
+}
