@@ -155,7 +155,7 @@ namespace SampleApp.ViewModels.Commands.Lib
         /// </summary>
         public XElement GetReportFromSignedDocument(string signedDocument)
         {
-            XElement report = XElement.Parse(signedDocument, LoadOptions.PreserveWhitespace);
+            XElement report = XElement.Parse(signedDocument);
             report.Elements(XNamespace.Get("http://www.w3.org/2000/09/xmldsig#") + "Signature").Remove();
             return report;
         }
