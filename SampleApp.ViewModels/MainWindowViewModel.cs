@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -107,11 +106,6 @@ namespace SampleApp.ViewModels
         internal void ReportProgress(int percent)
         {
             ProgressChanged(this, new ProgressChangedEventArgs(percent, null));
-        }
-
-        internal void OnTaskStarting()
-        {
-            TaskStarting(this, EventArgs.Empty);
         }
 
         internal void OnTaskCompleted(Exception error)

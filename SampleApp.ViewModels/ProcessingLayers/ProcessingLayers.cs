@@ -59,15 +59,12 @@ namespace SampleApp.ViewModels.ProcessingLayers
         }
     }
 
-    /// <summary>Reads the facts of the loaded instance.</summary>
+    /// <summary>Reads the facts of the instance that the load context read from the file.</summary>
     public class ElementProcessingContext : ProcessingContext
     {
-        private readonly string fileName;
-
         public ElementProcessingContext(MainWindowViewModel model, IXBRLDocumentProcessingLayer next, string fileName)
             : base(model, next)
         {
-            this.fileName = fileName;
         }
 
         protected override void Process()

@@ -79,7 +79,6 @@ namespace SampleApp.ViewModels.XBRLWcfReportService.ReportService
     public class Template
     {
         [DataMember] public string TemplateName { get; set; }
-        [DataMember] public string TemplateLabel { get; set; }
     }
 
     [DataContract]

@@ -53,11 +53,7 @@ namespace ReportService
             {
                 Code = (string)f.Attribute("code"),
                 Periods = f.Elements("period").Select(p => new Period { PeriodDescription = p.Value }).ToArray(),
-                Templates = f.Elements("template").Select(t => new Template
-                {
-                    TemplateName = (string)t.Attribute("name"),
-                    TemplateLabel = (string)t.Attribute("label")
-                }).ToArray()
+                Templates = f.Elements("template").Select(t => new Template { TemplateName = (string)t.Attribute("name") }).ToArray()
             }).ToArray();
         }
 

@@ -39,9 +39,14 @@ namespace SampleApp.Tests
                 .Select(r => t.TableName + ": " + string.Join("|", r.ItemArray.Cast<ReportTableCell>().Select(c => c.Value)))));
         }
 
+        private static string TestFile()
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Guid.NewGuid() + ".xml");
+        }
+
         private static string SaveAs(MainWindowViewModel model)
         {
-            string file = Path.GetTempFileName();
+            string file = TestFile();
             ((TestDialogs)model.DialogProvider).NewFilePath = file;
             model.SaveFileAs();
             Assert.False(model.ActiveDocument.IsModified);
@@ -99,7 +104,7 @@ namespace SampleApp.Tests
         [Fact]
         public void AFileThatIsNotAnInstanceOpensNoReport()
         {
-            TestDialogs dialogs = new TestDialogs { FileToOpen = Path.GetTempFileName() };
+            TestDialogs dialogs = new TestDialogs { FileToOpen = TestFile() };
             File.WriteAllText(dialogs.FileToOpen, "<report/>");
             MainWindowViewModel model = new MainWindowViewModel(dialogs);
 
