@@ -72,6 +72,9 @@ namespace SampleApp.Tests
             openZ.ActiveDocument.AddZMemberCommand.Execute(null);
             Edit(openZ.ActiveDocument.CurrentTable.Rows[1], 1, "-20");
 
+            string instance = closed.ActiveDocument.ToInstance().ToString();
+            Assert.Contains("<met:mi53 contextRef=\"c1\" unitRef=\"EUR\" decimals=\"0\">1500</met:mi53>", instance);
+            Assert.Contains("<met:pi12 contextRef=\"c1\" unitRef=\"pure\" decimals=\"4\">12.5000</met:pi12>", instance);
             foreach (MainWindowViewModel model in new[] { closed, open, openZ })
             {
                 DataGridDocumentViewModel reopened = Open(dialogs, SaveAs(model));

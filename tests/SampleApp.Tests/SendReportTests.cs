@@ -100,14 +100,39 @@ namespace SampleApp.Tests
         }
 
         [Fact]
-        public void CheckXSignFailsWithoutTheCertificate()
+        public void ARequestThatFailsEndsTheTaskAndHandsNoReplyOn()
         {
+            TestDialogs dialogs = new TestDialogs();
+            MainWindowViewModel model = new MainWindowViewModel(dialogs);
+            ReportStateViewModel reportState = new ReportStateViewModel();
+            bool replied = false;
+            model.ReceiveReportEvent += (source, reader) => replied = true;
+            Exception error = null;
+            ManualResetEventSlim done = new ManualResetEventSlim();
+            reportState.TaskCompleted += (s, e) => { error = e.Error; done.Set(); };
+
+            reportState.GetReport("999999", model);
+
+            Assert.True(done.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Contains("999999", error.Message);
+            Assert.False(replied);
+        }
+
+        [Fact]
+        public void WithoutTheCertificateCheckXSignFailsAndNothingIsSent()
+        {
+            TestDialogs dialogs = new TestDialogs();
+            MainWindowViewModel model = Report(dialogs, "12.5000");
             string certificate = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "signer.pfx");
             Assert.True(SignDocumentClass.CheckXSign());
             File.Move(certificate, certificate + ".away");
             try
             {
                 Assert.False(SignDocumentClass.CheckXSign());
+                model.SenderViewModel = Sender();
+                model.SendReport();
+                Assert.Single(dialogs.Errors);
+                Assert.Empty(dialogs.Messages);
             }
             finally
             {
