@@ -206,7 +206,7 @@ namespace SampleApp.ViewModels
         /// <summary>The report as an XBRL instance with a fact for each filled cell.</summary>
         public XDocument ToInstance()
         {
-            XDocument instance = XmlElementsUtility.CreateInstance(TemplateName, DateValue, LEICode);
+            XDocument instance = XmlElementsUtility.CreateInstance(TemplateName, DateValue, LEICode, ReportCode, PeriodDescription, ReportingType);
             List<KeyValuePair<Fact, ReportTableCell>> filled = FactCells().Where(f => !string.IsNullOrEmpty(f.Key.Value)).ToList();
             Dictionary<string, string> types = new Dictionary<string, string>();
             foreach (KeyValuePair<Fact, ReportTableCell> factCell in filled)

@@ -55,6 +55,9 @@ namespace SampleApp.ViewModels.ProcessingLayers
             model.TemplateName = XmlElementsUtility.GetTemplateName(model.Instance);
             model.DateValue = XmlElementsUtility.GetDate(model.Instance);
             model.InstanceLEICode = XmlElementsUtility.GetLEICode(model.Instance);
+            model.ReportCode = XmlElementsUtility.GetReportCode(model.Instance);
+            model.PeriodDescription = XmlElementsUtility.GetPeriodDescription(model.Instance);
+            model.ReportingType = XmlElementsUtility.GetReportingType(model.Instance);
             model.ReportProgress(20);
         }
     }
@@ -111,7 +114,7 @@ namespace SampleApp.ViewModels.ProcessingLayers
         protected override void Process()
         {
             model.FileName = null;
-            model.Instance = XmlElementsUtility.CreateInstance(model.TemplateName, model.DateValue, model.InstanceLEICode);
+            model.Instance = XmlElementsUtility.CreateInstance(model.TemplateName, model.DateValue, model.InstanceLEICode, model.ReportCode, model.PeriodDescription, model.ReportingType);
             model.Facts = XmlElementsUtility.ReadFacts(model.Instance);
             model.ReportProgress(40);
         }

@@ -2,7 +2,9 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using SampleApp.ViewModels;
+using SampleApp.ViewModels.Commands.Lib;
 using SampleApp.ViewModels.ProcessingLayers;
 using SampleApp.ViewModels.XBRLWcfReportService.ReportService;
 using Xunit;
@@ -12,10 +14,11 @@ namespace SampleApp.Tests
     [Collection("server")]
     public class OpenSaveTests
     {
-        /// <summary>Opens a file as MainWindow.CreateOpenReportCommand does.</summary>
-        internal static DataGridDocumentViewModel Open(TestDialogs dialogs, string file, bool changeFlag = false, bool changedTemplateFlag = false)
+        /// <summary>Opens a file as MainWindow.CreateOpenReportCommand does, on a new model or the given one.</summary>
+        internal static DataGridDocumentViewModel Open(TestDialogs dialogs, string file, bool changeFlag = false, bool changedTemplateFlag = false, MainWindowViewModel model = null)
         {
-            MainWindowViewModel model = new MainWindowViewModel(dialogs) { FileName = file };
+            model = model ?? new MainWindowViewModel(dialogs);
+            model.FileName = file;
             new LoadXmlFileContext(model, new ElementProcessingContext(model, new SchemaProcessingContext(model, null,
                 new ChangeTemplateProcessingContext(model, null, changeFlag, changedTemplateFlag)), file), file).ProcessDocument();
             foreach (SampleApp.ViewModels.Commands.ICommand command in model.Commands)
@@ -57,7 +60,7 @@ namespace SampleApp.Tests
         public void ASavedReportOpensWithTheSameValuesInTheSameRows()
         {
             TestDialogs dialogs = new TestDialogs();
-            MainWindowViewModel closed = dialogs.NewReport("COREP", "C_01.00");
+            MainWindowViewModel closed = dialogs.NewReport("COREP", "C_01.00", "2026 Q2", "Konsoliduota");
             Edit(closed.ActiveDocument.CurrentTable.Rows[0], 1, "1500");
             Edit(closed.ActiveDocument.CurrentTable.Rows[0], 2, "12.5000");
             Edit(closed.ActiveDocument.Tables.Tables["C_01.01"].Rows[0], 1, "0.1800");
@@ -75,14 +78,27 @@ namespace SampleApp.Tests
             string instance = closed.ActiveDocument.ToInstance().ToString();
             Assert.Contains("<met:mi53 contextRef=\"c1\" unitRef=\"EUR\" decimals=\"0\">1500</met:mi53>", instance);
             Assert.Contains("<met:pi12 contextRef=\"c1\" unitRef=\"pure\" decimals=\"4\">12.5000</met:pi12>", instance);
+            // Each file opens on a model whose last report was another one, as in the program.
+            MainWindowViewModel other = dialogs.NewReport("FINREP", "F_20.04");
             foreach (MainWindowViewModel model in new[] { closed, open, openZ })
             {
-                DataGridDocumentViewModel reopened = Open(dialogs, SaveAs(model));
+                DataGridDocumentViewModel reopened = Open(dialogs, SaveAs(model), model: other);
                 Assert.Equal(Content(model.ActiveDocument), Content(reopened));
                 Assert.Equal(model.ActiveDocument.TemplateName, reopened.TemplateName);
                 Assert.Equal("2026-03-01", reopened.DateValue);
                 Assert.Equal("529900T8BM49AURSDO55", reopened.LEICode);
+                Assert.Equal(new[] { model.ReportCode, model.PeriodDescription, model.ReportingType },
+                    new[] { reopened.ReportCode, reopened.PeriodDescription, reopened.ReportingType });
             }
+
+            // A file made by another program, without the report's details, opens with them empty.
+            XDocument foreign = closed.ActiveDocument.ToInstance();
+            foreign.Root.Attributes().Where(a => a.Name.Namespace == XmlElementsUtility.Rep).Remove();
+            string foreignFile = TestFile();
+            foreign.Save(foreignFile);
+            DataGridDocumentViewModel foreignReport = Open(dialogs, foreignFile, model: other);
+            Assert.Equal(Content(closed.ActiveDocument), Content(foreignReport));
+            Assert.Equal(new string[3], new[] { foreignReport.ReportCode, foreignReport.PeriodDescription, foreignReport.ReportingType });
         }
 
         [Fact]

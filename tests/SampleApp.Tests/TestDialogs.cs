@@ -38,12 +38,12 @@ namespace SampleApp.Tests
         /// A new report made as MainWindow.CreateNewReport makes it: the chain, its commands,
         /// then NewFile.
         /// </summary>
-        public MainWindowViewModel NewReport(string code, string templateName)
+        public MainWindowViewModel NewReport(string code, string templateName, string period = "2026 Q1", string reportingType = "Individuali")
         {
             MainWindowViewModel model = new MainWindowViewModel(this)
             {
-                ReportCode = code, TemplateName = templateName, PeriodDescription = "2026 Q1",
-                DateValue = "2026-03-01", InstanceLEICode = "529900T8BM49AURSDO55", ReportingType = "Individuali"
+                ReportCode = code, TemplateName = templateName, PeriodDescription = period,
+                DateValue = "2026-03-01", InstanceLEICode = "529900T8BM49AURSDO55", ReportingType = reportingType
             };
             new SchemaProcessingContext(model, null, new RequiredElementsProcessingContext(model, null)).ProcessDocument();
             foreach (SampleApp.ViewModels.Commands.ICommand command in model.Commands)

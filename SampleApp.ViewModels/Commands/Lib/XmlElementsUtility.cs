@@ -30,14 +30,17 @@ namespace SampleApp.ViewModels.Commands.Lib
         public static readonly XNamespace Met = "http://example.com/xbrl/dict/met";
         public static readonly XNamespace Dim = "http://example.com/xbrl/dict/dim";
         public static readonly XNamespace Dom = "http://example.com/xbrl/dict/dom";
+        /// <summary>The program's own attributes on the root: framework, period and reporting type.</summary>
+        public static readonly XNamespace Rep = "http://example.com/xbrl/report";
         public const string LEIScheme = "http://standards.iso.org/iso/17442";
         /// <summary>Marks a typed member in a fact's member set.</summary>
         public const string TypedPrefix = "typ:";
 
         /// <summary>
-        /// An instance with no facts and the base context c0 of the entity and date.
+        /// An instance with no facts and the base context c0 of the entity and date; the report's
+        /// framework code, period description and reporting type stand on its root.
         /// </summary>
-        public static XDocument CreateInstance(string templateName, string date, string leiCode)
+        public static XDocument CreateInstance(string templateName, string date, string leiCode, string reportCode, string periodDescription, string reportingType)
         {
             XElement root = new XElement(Xbrli + "xbrl",
                 new XAttribute(XNamespace.Xmlns + "xbrli", Xbrli.NamespaceName),
@@ -48,9 +51,16 @@ namespace SampleApp.ViewModels.Commands.Lib
                 new XAttribute(XNamespace.Xmlns + "met", Met.NamespaceName),
                 new XAttribute(XNamespace.Xmlns + "dim", Dim.NamespaceName),
                 new XAttribute(XNamespace.Xmlns + "dom", Dom.NamespaceName),
+                new XAttribute(XNamespace.Xmlns + "rep", Rep.NamespaceName),
+                ReportAttribute("framework", reportCode), ReportAttribute("period", periodDescription), ReportAttribute("reportingType", reportingType),
                 new XElement(Link + "schemaRef", new XAttribute(XLink + "type", "simple"), new XAttribute(XLink + "href", templateName + ".xsd")));
             root.Add(CreateContext("c0", leiCode, date, new SortedDictionary<string, string>()));
             return new XDocument(new XDeclaration("1.0", "utf-8", null), root);
+        }
+
+        private static XAttribute ReportAttribute(string name, string value)
+        {
+            return value == null ? null : new XAttribute(Rep + name, value);
         }
 
         private static XElement CreateContext(string id, string leiCode, string date, SortedDictionary<string, string> members)
@@ -128,6 +138,21 @@ namespace SampleApp.ViewModels.Commands.Lib
         public static string GetLEICode(XDocument instance)
         {
             return instance.Root.Descendants(Xbrli + "identifier").First().Value;
+        }
+
+        public static string GetReportCode(XDocument instance)
+        {
+            return (string)instance.Root.Attribute(Rep + "framework");
+        }
+
+        public static string GetPeriodDescription(XDocument instance)
+        {
+            return (string)instance.Root.Attribute(Rep + "period");
+        }
+
+        public static string GetReportingType(XDocument instance)
+        {
+            return (string)instance.Root.Attribute(Rep + "reportingType");
         }
 
         /// <summary>Every fact of the instance with the members of its context.</summary>
