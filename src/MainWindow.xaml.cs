@@ -187,7 +187,7 @@ namespace SampleApp
         /// </summary>
         public bool QueryCloseModifiedDocument(DataGridDocumentViewModel document)
         {
-            var msg = " has been modified but not saved.\nDo you really want to close it?";
+            var msg = document.Title + " has been modified but not saved.\nDo you really want to close it?";
             MessageBoxResult result = MessageBox.Show(this, msg,  "File modified but not saved",
                 MessageBoxButton.YesNo, MessageBoxImage.Warning);
             return result == MessageBoxResult.Yes;
@@ -263,6 +263,7 @@ namespace SampleApp
                     throw new Exception(errMsg);
                 }
             }
+            currentModel.Commands.Clear();
             // NewFile touches UI-bound collections, so it is queued on the dispatcher instead of
             // being called from the worker thread.
             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
@@ -304,7 +305,8 @@ namespace SampleApp
 
         /// <summary>
         /// Runs on the UI thread, because the worker was started from it. On success the docking
-        /// host is rebound. The progress popup is closed in every case.
+        /// host is rebound. The progress popup is closed, and the menu and the docking host are
+        /// enabled again, in every case.
         /// </summary>
         private void BGThreadWorkDone(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -315,7 +317,7 @@ namespace SampleApp
             else if (e.Error != null)
                 MessageBox.Show("Negali atidaryti failo arba sukurti formos\nKlaida:\n" + e.Error.Message.ToString());
 
-            this.Dispatcher.Invoke(new Action(() => ProgressPopup.IsOpen = false));            
+            TaskCompleted(sender, e);
         }
         /// <summary>
         /// Failures are only logged here. Nothing is shown to the user.
@@ -919,7 +921,7 @@ namespace SampleApp
 
         /// <summary>
         /// Allows at most 13 characters, then requires an optional leading minus followed only by
-        /// digits. For example, "-123" passes, while "12.5" and "1-2" fail.
+        /// digits, at least one. For example, "-123" passes, while "12.5", "1-2" and "-" fail.
         /// </summary>
         public static bool IsNumber(string strNumber)
         {
@@ -927,7 +929,7 @@ namespace SampleApp
             Regex objNotIntPattern = new Regex("[^0-9.-]");
             Regex objNotIntPattern1 = new Regex("[0-9]*[.][0-9]*[.][0-9]*");
             Regex objNotIntPattern2 = new Regex("[0-9]*[-][0-9]*[-][0-9]*");
-            String strValidNumberPattern = "^([-]|[0-9])[0-9]*$";
+            String strValidNumberPattern = "^[-]?[0-9]+$";
             Regex objNumberPattern =
             new Regex("(" + strValidNumberPattern + ")");
             return

@@ -26,8 +26,8 @@ namespace SampleApp
             reportings.SelectedIndex = 0;
         }
         /// <summary>
-        /// Reads every selector without null checks; the button is enabled by the code length
-        /// alone, so an empty date, template, period or type throws here.
+        /// The button is enabled by the code length alone, so a framework, template, period, date
+        /// or type left unchosen is asked for here.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -36,6 +36,11 @@ namespace SampleApp
             ReportingFramework rf = (ReportingFramework)reportings.SelectedItem;
             Template temp = (Template)templates.SelectedItem;
             Period per = (Period)Periods.SelectedItem;
+            if (rf == null || temp == null || per == null || datePicker1.SelectedDate == null || atType.SelectedValue == null)
+            {
+                MessageBox.Show("Laukas turi būti užpildytas");
+                return;
+            }
             String dates = datePicker1.SelectedDate.Value.ToString("yyyy-MM-dd");
             String st = atType.SelectedValue.ToString();
             String licode = LEICode.Text;
@@ -55,14 +60,12 @@ namespace SampleApp
         }
 
         /// <summary>
-        /// Enables the button once the code is longer than six characters; nothing disables it
-        /// again when the text gets shorter.
+        /// Enables the button while the code is longer than six characters.
         /// </summary>
         private void LEICode_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox c = (TextBox)sender;
-            if (c.Text.Length > 6)
-                FormAtask.IsEnabled = true;
+            FormAtask.IsEnabled = c.Text.Length > 6;
         }
 
         /// <summary>

@@ -130,8 +130,7 @@ namespace SampleApp
   
         /// <summary>
         /// Subscribes to the list event only once, when mainWind is first set. The task handlers
-        /// are added again on every click, so each refresh adds one more popup and progress
-        /// callback.
+        /// are removed before they are added, so each stays subscribed once.
         /// </summary>
         private void sendReport(object sender, RoutedEventArgs e)
         {  
@@ -146,11 +145,15 @@ namespace SampleApp
 
             Template temp = (Template)templates.SelectedItem;
             Period per = ((Period)Periods.SelectedItem);
+            if (temp == null || per == null)
+                return;
+            currentreportStateViemModel.TaskStarting -= new EventHandler(TaskStarted);
+            currentreportStateViemModel.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
+            currentreportStateViemModel.TaskCompleted -= new RunWorkerCompletedEventHandler(TaskCompleted);
             currentreportStateViemModel.TaskStarting += new EventHandler(TaskStarted);
             currentreportStateViemModel.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
             currentreportStateViemModel.TaskCompleted += new RunWorkerCompletedEventHandler(TaskCompleted);
-            // Throws if no template or period is selected; dateStart and dateEnd must already hold
-            // yyyy.MM.dd values.
+            // dateStart and dateEnd must already hold yyyy.MM.dd values.
             currentreportStateViemModel.LoadReportsInformation(per.PeriodDescription, temp.TemplateName, dateStart, dateEnd, mainWindViewModel);
         }
 
@@ -242,22 +245,24 @@ namespace SampleApp
         }
 
         /// <summary>
-        /// A double click with no selection leaves abc null and throws.
+        /// A double click with no selection does nothing.
         /// </summary>
         private void inProgressReports_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
+            if (inProgressReports.SelectedItem == null)
+                return;
             ReportItemState abc =(ReportItemState) inProgressReports.SelectedItem;
             ShowReportErrors(abc.Trn_WWW);
         }
 
         /// <summary>
-        /// Adds another error handler on each call, so repeated double clicks show the error dialog
-        /// once per subscription.
+        /// Removes the error handler before adding it, so each reply shows the error dialog once.
         /// </summary>
         private void ShowReportErrors(string ps_trnwww){
             Window wind = Window.GetWindow(this);
             MainWindow mainWindow = (MainWindow)wind;
             mainWindViewModel = mainWindow.currentWindowModel;
+            mainWindViewModel.SendingReportErrorEvent -= new SendingReportErrorHandler(mainWindViewModel_SendingReportErrorEvent);
             mainWindViewModel.SendingReportErrorEvent += new SendingReportErrorHandler(mainWindViewModel_SendingReportErrorEvent);
             currentreportStateViemModel.ShowErrorReports(ps_trnwww , mainWindow.currentWindowModel);
         }
@@ -269,15 +274,19 @@ namespace SampleApp
 
 
         /// <summary>
-        /// Each receive adds another receive handler and more task handlers, so later replies raise
-        /// the save dialog more than once.
+        /// Removes the receive and task handlers before adding them, so each reply raises the save
+        /// dialog once.
         /// </summary>
         private void documentProcessing(string s_trnwww)
         {
             Window wind = Window.GetWindow(this);
             MainWindow mainWindow = (MainWindow)wind;
             mainWindViewModel = mainWindow.currentWindowModel;
+            mainWindViewModel.ReceiveReportEvent -= new SendingReportErrorHandler(mainWindViewModel_ReceiveReportEvent);
             mainWindViewModel.ReceiveReportEvent += new SendingReportErrorHandler(mainWindViewModel_ReceiveReportEvent);
+            currentreportStateViemModel.TaskStarting -= new EventHandler(TaskStarted);
+            currentreportStateViemModel.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
+            currentreportStateViemModel.TaskCompleted -= new RunWorkerCompletedEventHandler(TaskCompleted);
             currentreportStateViemModel.TaskStarting += new EventHandler(TaskStarted);
             currentreportStateViemModel.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
             currentreportStateViemModel.TaskCompleted += new RunWorkerCompletedEventHandler(TaskCompleted);
@@ -304,12 +313,11 @@ namespace SampleApp
             //File SAVE DIALOG
             Microsoft.Win32.SaveFileDialog sfd = new Microsoft.Win32.SaveFileDialog();
             sfd.DefaultExt = "xml";
-            sfd.Filter = "XBRL file|(*.xml)";
+            sfd.Filter = "XBRL file|*.xml";
             String filePath = String.Empty;
             if (sfd.ShowDialog() == true)
             {
-                // Drops the last character of the chosen file name before saving.
-                filePath = sfd.FileName.Remove(sfd.FileName.Length - 1);
+                filePath = sfd.FileName;
                 // Save document
                 xe.Save(filePath);
             }
