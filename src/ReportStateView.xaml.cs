@@ -22,12 +22,12 @@ namespace SampleApp
     {
         private String dateStart;
         private String dateEnd;
-        IReportViewModels reportStateViemMode = new ReportStateViewModel();
+        IReportViewModels reportStateViewModel = new ReportStateViewModel();
         /// <summary>
         /// Every load, error and receive request goes through this instance, not the one used as
         /// DataContext.
         /// </summary>
-        ReportStateViewModel currentreportStateViemModel = new ReportStateViewModel();
+        ReportStateViewModel currentReportStateViewModel = new ReportStateViewModel();
         MainWindowViewModel mainWindViewModel = null;
         MainWindow mainWind = null;
         /// <summary>
@@ -47,10 +47,10 @@ namespace SampleApp
             dateTimePickerStart.Text = DateTime.Now.AddMonths(-6).ToShortDateString() + " 00:00:00";
             dateTimePickerEnd.Text = DateTime.Now.ToShortDateString() + " 23:59:59";
             MainWindow mw = (MainWindow)Application.Current.MainWindow;
-            reportStateViemMode = mw.mainWindow.currentWindowModel._ViewModel2;
+            reportStateViewModel = mw.mainWindow.currentWindowModel._ViewModel2;
 
             refreshReports();
-            this.DataContext = reportStateViemMode;
+            this.DataContext = reportStateViewModel;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace SampleApp
         /// Subscribes to the list event only once, when mainWind is first set. The task handlers
         /// are removed before they are added, so each stays subscribed once.
         /// </summary>
-        private void sendReport(object sender, RoutedEventArgs e)
+        private void loadReports(object sender, RoutedEventArgs e)
         {  
             refreshChangedReports();
             Window wind = Window.GetWindow(this);
@@ -147,14 +147,14 @@ namespace SampleApp
             Period per = ((Period)Periods.SelectedItem);
             if (temp == null || per == null)
                 return;
-            currentreportStateViemModel.TaskStarting -= new EventHandler(TaskStarted);
-            currentreportStateViemModel.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
-            currentreportStateViemModel.TaskCompleted -= new RunWorkerCompletedEventHandler(TaskCompleted);
-            currentreportStateViemModel.TaskStarting += new EventHandler(TaskStarted);
-            currentreportStateViemModel.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
-            currentreportStateViemModel.TaskCompleted += new RunWorkerCompletedEventHandler(TaskCompleted);
+            currentReportStateViewModel.TaskStarting -= new EventHandler(TaskStarted);
+            currentReportStateViewModel.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
+            currentReportStateViewModel.TaskCompleted -= new RunWorkerCompletedEventHandler(TaskCompleted);
+            currentReportStateViewModel.TaskStarting += new EventHandler(TaskStarted);
+            currentReportStateViewModel.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
+            currentReportStateViewModel.TaskCompleted += new RunWorkerCompletedEventHandler(TaskCompleted);
             // dateStart and dateEnd must already hold yyyy.MM.dd values.
-            currentreportStateViemModel.LoadReportsInformation(per.PeriodDescription, temp.TemplateName, dateStart, dateEnd, mainWindViewModel);
+            currentReportStateViewModel.LoadReportsInformation(per.PeriodDescription, temp.TemplateName, dateStart, dateEnd, mainWindViewModel);
         }
 
         void mainWindViewModel_SendingReportsListEvent(object source, System.Xml.XmlReader xmlReader)
@@ -211,32 +211,32 @@ namespace SampleApp
         {
                 approvedReports.Items.Clear();
                 inProgressReports.Items.Clear();
-                string[] reportins = new string[6];
-                reportins[0] = "ataskData";
-                reportins[1] = "repCode";
-                reportins[2] = "busena";
-                reportins[3] = "patvirtinta";
-                reportins[4] = "trnwww";
-                reportins[5] = "yra_perspejimu";
+                string[] reportAttributes = new string[6];
+                reportAttributes[0] = "ataskData";
+                reportAttributes[1] = "repCode";
+                reportAttributes[2] = "busena";
+                reportAttributes[3] = "patvirtinta";
+                reportAttributes[4] = "trnwww";
+                reportAttributes[5] = "yra_perspejimu";
                 while (xmlReader.Read())
                 {
                     if (xmlReader.Name == "reports")
                     {
                         // Attribute positions are swapped on purpose: attribute 1 fills slot 0 and
                         // attribute 0 fills slot 1. Each element must carry six attributes.
-                        reportins[0] = xmlReader.GetAttribute(1);
-                        reportins[1] = xmlReader.GetAttribute(0);
-                        reportins[2] = xmlReader.GetAttribute(2);
-                        reportins[3] = xmlReader.GetAttribute(3);
-                        reportins[4] = xmlReader.GetAttribute(4);
-                        reportins[5] = xmlReader.GetAttribute(5);
-                        if (reportins[3] == "T")
+                        reportAttributes[0] = xmlReader.GetAttribute(1);
+                        reportAttributes[1] = xmlReader.GetAttribute(0);
+                        reportAttributes[2] = xmlReader.GetAttribute(2);
+                        reportAttributes[3] = xmlReader.GetAttribute(3);
+                        reportAttributes[4] = xmlReader.GetAttribute(4);
+                        reportAttributes[5] = xmlReader.GetAttribute(5);
+                        if (reportAttributes[3] == "T")
                         {
-                            approvedReports.Items.Add(new ReportItemState(reportins[1], reportins[0], reportins[2], reportins[3], reportins[4] , reportins[5]));
+                            approvedReports.Items.Add(new ReportItemState(reportAttributes[1], reportAttributes[0], reportAttributes[2], reportAttributes[3], reportAttributes[4] , reportAttributes[5]));
                         }
                         else
                         {
-                            inProgressReports.Items.Add(new ReportItemState(reportins[1], reportins[0], reportins[2], reportins[3], reportins[4], reportins[5]));
+                            inProgressReports.Items.Add(new ReportItemState(reportAttributes[1], reportAttributes[0], reportAttributes[2], reportAttributes[3], reportAttributes[4], reportAttributes[5]));
                         }
                     }
                 }
@@ -251,8 +251,8 @@ namespace SampleApp
         {
             if (inProgressReports.SelectedItem == null)
                 return;
-            ReportItemState abc =(ReportItemState) inProgressReports.SelectedItem;
-            ShowReportErrors(abc.Trn_WWW);
+            ReportItemState reportItemState = (ReportItemState)inProgressReports.SelectedItem;
+            ShowReportErrors(reportItemState.Trn_WWW);
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace SampleApp
             mainWindViewModel = mainWindow.currentWindowModel;
             mainWindViewModel.SendingReportErrorEvent -= new SendingReportErrorHandler(mainWindViewModel_SendingReportErrorEvent);
             mainWindViewModel.SendingReportErrorEvent += new SendingReportErrorHandler(mainWindViewModel_SendingReportErrorEvent);
-            currentreportStateViemModel.ShowErrorReports(ps_trnwww , mainWindow.currentWindowModel);
+            currentReportStateViewModel.ShowErrorReports(ps_trnwww , mainWindow.currentWindowModel);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -284,13 +284,13 @@ namespace SampleApp
             mainWindViewModel = mainWindow.currentWindowModel;
             mainWindViewModel.ReceiveReportEvent -= new SendingReportErrorHandler(mainWindViewModel_ReceiveReportEvent);
             mainWindViewModel.ReceiveReportEvent += new SendingReportErrorHandler(mainWindViewModel_ReceiveReportEvent);
-            currentreportStateViemModel.TaskStarting -= new EventHandler(TaskStarted);
-            currentreportStateViemModel.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
-            currentreportStateViemModel.TaskCompleted -= new RunWorkerCompletedEventHandler(TaskCompleted);
-            currentreportStateViemModel.TaskStarting += new EventHandler(TaskStarted);
-            currentreportStateViemModel.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
-            currentreportStateViemModel.TaskCompleted += new RunWorkerCompletedEventHandler(TaskCompleted);
-            currentreportStateViemModel.GetReport(s_trnwww, mainWindow.currentWindowModel);
+            currentReportStateViewModel.TaskStarting -= new EventHandler(TaskStarted);
+            currentReportStateViewModel.ProgressChanged -= new ProgressChangedEventHandler(ProgressChanged);
+            currentReportStateViewModel.TaskCompleted -= new RunWorkerCompletedEventHandler(TaskCompleted);
+            currentReportStateViewModel.TaskStarting += new EventHandler(TaskStarted);
+            currentReportStateViewModel.ProgressChanged += new ProgressChangedEventHandler(ProgressChanged);
+            currentReportStateViewModel.TaskCompleted += new RunWorkerCompletedEventHandler(TaskCompleted);
+            currentReportStateViewModel.GetReport(s_trnwww, mainWindow.currentWindowModel);
         }
 
         /// <summary>
