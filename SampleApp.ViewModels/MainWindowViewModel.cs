@@ -43,8 +43,8 @@ namespace SampleApp.ViewModels
             documentOverviewPane = new DocumentOverviewPaneViewModel(this);
             Panes = new ObservableCollection<object>();
             ShowAllPanes();
-            _ViewModel1 = new ReportStateViewModel();
-            _ViewModel2 = new ReportStateViewModel();
+            NewReportViewModel = new ReportStateViewModel();
+            ReportStateViewModel = new ReportStateViewModel();
             ChangeDateCommand = new RelayCommand(() => DialogProvider.ChangeDateDialog());
             ChangeTemplateCommand = new RelayCommand(() => DialogProvider.ChangeTemplateDialog());
         }
@@ -90,8 +90,8 @@ namespace SampleApp.ViewModels
 
         public List<ReportTableCell> EditedTableRow { get; set; }
         public SenderViewModel SenderViewModel { get; set; }
-        public IReportViewModels _ViewModel1 { get; private set; }
-        public IReportViewModels _ViewModel2 { get; private set; }
+        public IReportViewModels NewReportViewModel { get; private set; }
+        public IReportViewModels ReportStateViewModel { get; private set; }
 
         public System.Windows.Input.ICommand ChangeDateCommand { get; private set; }
         public System.Windows.Input.ICommand ChangeTemplateCommand { get; private set; }

@@ -20,9 +20,9 @@ namespace SampleApp
         {
             InitializeComponent();
             MainWindow mw = (MainWindow)Application.Current.MainWindow;
-            // Shares the first view model held by the main window's current window model, so this
-            // view reads the same lists.
-            this.DataContext = mw.mainWindow.currentWindowModel._ViewModel1;
+            // Shares the new-report view model held by the main window's current window model, so
+            // this view reads the same lists.
+            this.DataContext = mw.mainWindow.currentWindowModel.NewReportViewModel;
             reportings.SelectedIndex = 0;
         }
         /// <summary>

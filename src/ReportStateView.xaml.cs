@@ -47,7 +47,7 @@ namespace SampleApp
             dateTimePickerStart.Text = DateTime.Now.AddMonths(-6).ToShortDateString() + " 00:00:00";
             dateTimePickerEnd.Text = DateTime.Now.ToShortDateString() + " 23:59:59";
             MainWindow mw = (MainWindow)Application.Current.MainWindow;
-            reportStateViewModel = mw.mainWindow.currentWindowModel._ViewModel2;
+            reportStateViewModel = mw.mainWindow.currentWindowModel.ReportStateViewModel;
 
             refreshReports();
             this.DataContext = reportStateViewModel;
