@@ -244,23 +244,21 @@ namespace SampleApp
         /// </summary>
         private void CreateNewReportCommand(object sender, DoWorkEventArgs e)
         {
-            string errMsg = System.String.Empty;
             MainWindowViewModel currentModel = (MainWindowViewModel)e.Argument;
             // The required-elements context is nested inside the schema context, and the whole
             // chain runs before the queued commands.
             processingLayer = new SchemaProcessingContext(currentModel, null, new RequiredElementsProcessingContext(currentModel, null));
             processingLayer.ProcessDocument();
             
-            foreach (SampleApp.ViewModels.Commands.ICommand comand in currentModel.Commands)
+            foreach (SampleApp.ViewModels.Commands.ICommand command in currentModel.Commands)
             {
                 try
                 {
-                    comand.Execute();                    
+                    command.Execute();                    
                 }
                 catch (Exception ex)
                 {
-                    errMsg = ex.Message;
-                    throw new Exception(errMsg);
+                    throw new Exception(ex.Message);
                 }
             }
             currentModel.Commands.Clear();
@@ -315,7 +313,7 @@ namespace SampleApp
             else if (e.Error == null)
                 showNewReport(System.String.Empty, System.String.Empty, System.String.Empty);
             else if (e.Error != null)
-                MessageBox.Show("Negali atidaryti failo arba sukurti formos\nKlaida:\n" + e.Error.Message.ToString());
+                MessageBox.Show("Negali atidaryti failo arba sukurti formos\nKlaida:\n" + e.Error.Message);
 
             TaskCompleted(sender, e);
         }
@@ -478,14 +476,13 @@ namespace SampleApp
 
         private void addRowToOpenAxis_Closing(object sender, CancelEventArgs e)
         {
-            AddRowToOpenAxisView sender1 = (AddRowToOpenAxisView)sender;
-            bool? dialogResult = sender1.DialogResult;
-            // & binds tighter than ||. The method returns when the result is explicitly false or
-            // the error list is null. A null result, as when the window is closed from its title
-            // bar, still goes through the error check.
-            if (dialogResult.GetValueOrDefault() == false & dialogResult.HasValue || sender1.ErrorCount == null)
+            AddRowToOpenAxisView addRowToOpenAxisView = (AddRowToOpenAxisView)sender;
+            // The method returns when the result is explicitly false or the error list is null. A
+            // null result, as when the window is closed from its title bar, still goes through the
+            // error check.
+            if (addRowToOpenAxisView.DialogResult == false || addRowToOpenAxisView.ErrorCount == null)
                 return;
-            if (sender1.ErrorCount.Count<int>() > 0)
+            if (addRowToOpenAxisView.ErrorCount.Count() > 0)
                 e.Cancel = true;
         }
 
@@ -506,36 +503,36 @@ namespace SampleApp
         {
             ChangeDateView changeDateView = new ChangeDateView();
 
-            // ChangeFlag must be set before OpenCurrentFile, which passes it to the
+            // changedDateFlag must be set before OpenCurrentFile, which passes it to the
             // change-template context. Both flags stay set for later opens.
             if (changeDateView.ShowDialog().Value)
             {
                 ChangedDateTime = changeDateView.TodaysDate;
-                ChangeFlag = true;
+                changedDateFlag = true;
                 OpenCurrentFile();
             }
         }
 
         public bool InsertRowToOpenAxis(DataRow dataRow)
         {
-            AddRowToOpenAxisView sender = new AddRowToOpenAxisView(dataRow);
-            sender.Closing += new CancelEventHandler(addRowToOpenAxis_Closing);
-            sender.Owner = this;
+            AddRowToOpenAxisView addRowToOpenAxisView = new AddRowToOpenAxisView(dataRow);
+            addRowToOpenAxisView.Closing += new CancelEventHandler(addRowToOpenAxis_Closing);
+            addRowToOpenAxisView.Owner = this;
                    
             // Returns false when the dialog is closed without an accepted result.
-            return sender.ShowDialog().Value;        
+            return addRowToOpenAxisView.ShowDialog().Value;        
         }
 
         public bool InsertRowToOpenZAxis(string label, ref string newElement)
         {
-            AddRowToOpenZAXis sender = new AddRowToOpenZAXis(label, ref newElement);
-            sender.Closing += new CancelEventHandler(addRowToOpenZAxis_Closing);
-            sender.Owner = this;
-            bool? nullable = sender.ShowDialog();
+            AddRowToOpenZAXis addRowToOpenZAXis = new AddRowToOpenZAXis(label, ref newElement);
+            addRowToOpenZAXis.Closing += new CancelEventHandler(addRowToOpenZAxis_Closing);
+            addRowToOpenZAXis.Owner = this;
+            bool? dialogResult = addRowToOpenZAXis.ShowDialog();
             // CurrentName is copied back even when the dialog is cancelled. Callers should check
             // the return value before using newElement.
-            newElement = sender.CurrentName;
-            return nullable.Value;
+            newElement = addRowToOpenZAXis.CurrentName;
+            return dialogResult.Value;
         }
 
         /// <summary>
@@ -704,7 +701,7 @@ namespace SampleApp
         private void ReportDataGrid_BeginningEdit(object sender, DataGridBeginningEditEventArgs e)
         {
             System.Data.DataRowView dataRowView = e.Row.Item as System.Data.DataRowView;
-            object[] cells = ((System.Data.DataRowView)(e.Row.Item)).Row.ItemArray;
+            object[] cells = dataRowView.Row.ItemArray;
             currentWindowModel.EditedTableRow = new List<XBRLWcfReportService.ReportService.ReportTableCell>();
             foreach (var item in cells)
             {
@@ -765,7 +762,7 @@ namespace SampleApp
 
         public MainWindowViewModel currentWindowModel = null;
         private bool changedTemplateFlag = false;
-        private bool ChangeFlag = false;
+        private bool changedDateFlag = false;
 
         /// <summary>
         /// ReportType is always COREP for opened files. The chain runs load, then element, then
@@ -781,13 +778,13 @@ namespace SampleApp
             currentModel.ReportType = MainWindowViewModel.ReportTypes.COREP;
 
             processingLayer = new LoadXmlFileContext(currentModel, new ElementProcessingContext(currentModel, new SchemaProcessingContext(currentModel, null,
-                new ChangeTemplateProcessingContext(currentModel, null, ChangeFlag, changedTemplateFlag))
-                , currentModel.FileName.ToString()), currentModel.FileName.ToString());
+                new ChangeTemplateProcessingContext(currentModel, null, changedDateFlag, changedTemplateFlag))
+                , currentModel.FileName), currentModel.FileName);
 
             processingLayer.ProcessDocument();
-            foreach (SampleApp.ViewModels.Commands.ICommand comand in currentModel.Commands)
+            foreach (SampleApp.ViewModels.Commands.ICommand command in currentModel.Commands)
             {
-                comand.Execute();
+                command.Execute();
 
             }
 
@@ -979,9 +976,9 @@ namespace SampleApp
                         if (item.TypeCode.ToLower() != "s" && item.TypeCode.ToLower() != "e" &&
                                 item.TypeCode.ToLower() != "b")
                         {
-                            if (IsAlphabetic(e.Text.ToString()))
+                            if (IsAlphabetic(e.Text))
                                 e.Handled = true;
-                            if (IsSpecialSimb(e.Text.ToString()))
+                            if (IsSpecialSimb(e.Text))
                                 e.Handled = true;
                         }
 
