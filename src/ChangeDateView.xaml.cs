@@ -13,14 +13,14 @@ namespace SampleApp
         /// Starts at the current date and time, so a dialog closed without a picked date still
         /// reports this value.
         /// </summary>
-        private DateTime _todayDate = DateTime.Now;
+        private DateTime _selectedDate = DateTime.Now;
         public ChangeDateView()
         {
             InitializeComponent();
             this.Closing += new System.ComponentModel.CancelEventHandler(ChangeDateView_Closing);
-            datePicker1.SelectedDate = _todayDate;
+            datePicker1.SelectedDate = _selectedDate;
         }
-        public DateTime TodaysDate { get { return _todayDate; } set { _todayDate = value; } }
+        public DateTime SelectedDate { get { return _selectedDate; } set { _selectedDate = value; } }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
 
@@ -44,7 +44,7 @@ namespace SampleApp
             if (DialogResult == true && datePicker1.SelectedDate == null)
                 e.Cancel = true;
             else if (datePicker1.SelectedDate != null)
-                this._todayDate = (DateTime)datePicker1.SelectedDate;
+                this._selectedDate = (DateTime)datePicker1.SelectedDate;
         }
     }
 }

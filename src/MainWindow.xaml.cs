@@ -507,7 +507,7 @@ namespace SampleApp
             // change-template context. Both flags stay set for later opens.
             if (changeDateView.ShowDialog().Value)
             {
-                ChangedDateTime = changeDateView.TodaysDate;
+                ChangedDateTime = changeDateView.SelectedDate;
                 changedDateFlag = true;
                 OpenCurrentFile();
             }
