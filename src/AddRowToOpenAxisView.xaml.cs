@@ -111,10 +111,10 @@ namespace SampleApp
                 {
                     j++;
                     // Grows the array by one at each split and copies the builders kept so far.
-                    StringBuilder[] newValus = new StringBuilder[j + 1];
-                    System.Array.Copy(sbBreakValues, 0, newValus, 0, j);
-                    newValus[j] = new StringBuilder(sInput.Length);
-                    sbBreakValues = newValus;
+                    StringBuilder[] newValues = new StringBuilder[j + 1];
+                    System.Array.Copy(sbBreakValues, 0, newValues, 0, j);
+                    newValues[j] = new StringBuilder(sInput.Length);
+                    sbBreakValues = newValues;
                 }
                 sbBreakValues[j].Append(s);
             }
@@ -133,11 +133,11 @@ namespace SampleApp
             comboBox.Margin = new Thickness(5);
             comboBox.Height = 22;
             comboBox.Width = 180;
-            Binding customersBinding = new Binding("ComboBoxItems");
-            customersBinding.Source = currentrow.ItemArray[index];
-            customersBinding.Mode = BindingMode.TwoWay;
-            customersBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
-            comboBox.SetBinding(ItemsControl.ItemsSourceProperty, customersBinding);
+            Binding itemsBinding = new Binding("ComboBoxItems");
+            itemsBinding.Source = currentrow.ItemArray[index];
+            itemsBinding.Mode = BindingMode.TwoWay;
+            itemsBinding.UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged;
+            comboBox.SetBinding(ItemsControl.ItemsSourceProperty, itemsBinding);
             comboBox.DisplayMemberPath = "Text";
             comboBox.SelectedValuePath = "Value";
 
@@ -166,7 +166,7 @@ namespace SampleApp
             // This replaces the margin set in the initializer.
             textBlock.Margin = new Thickness(5);
             var bc = new BrushConverter();
-            textBlock.Foreground = (System.Windows.Media.Brush)bc.ConvertFrom("#FF2D72BC"); ;
+            textBlock.Foreground = (System.Windows.Media.Brush)bc.ConvertFrom("#FF2D72BC");
             Grid.SetColumn(textBlock, column);
             Grid.SetRow(textBlock, row);
             return textBlock;
@@ -232,8 +232,6 @@ namespace SampleApp
             int row = 1;
             for (int iItemCnt = 0; iItemCnt < dataRow.ItemArray.Count(); iItemCnt++)
             {
-
-                string myResult = string.Empty;
                 if (dataRow[iItemCnt] is ReportTableCell)
                 {
                     ReportTableCell th = (ReportTableCell)dataRow[iItemCnt];
@@ -284,22 +282,17 @@ namespace SampleApp
 
         private void button_Click(object sender, RoutedEventArgs e)
         {
-            var textBoxes = this.FindChildren<System.Windows.Controls.TextBox>();
             int i = 1;
             ErrorCount = new List<int>();
             // UpdateSource pushes each box's text through validation, so untouched fields, which
             // never raised a change, are checked too.
-            foreach (var item in LayoutRoot.FindChildren<System.Windows.Controls.TextBox>())
+            foreach (var txtBoxItem in LayoutRoot.FindChildren<System.Windows.Controls.TextBox>())
             {
-                if (item is System.Windows.Controls.TextBox)
+                txtBoxItem.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
+                if (Validation.GetErrors(txtBoxItem).Count > 0)
                 {
-                    var txtBoxItem = item as System.Windows.Controls.TextBox;
-                    txtBoxItem.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
-                    if (Validation.GetErrors(txtBoxItem).Count > 0)
-                    {
-                        ErrorCount.Add(i);
-                        i++;
-                    }
+                    ErrorCount.Add(i);
+                    i++;
                 }
             }
 

@@ -59,26 +59,21 @@ namespace SampleApp
 
         private void button_Click(object sender, RoutedEventArgs e)
         {
-            var textBoxes = this.FindChildren<System.Windows.Controls.TextBox>();
             int i = 1;
             ErrorCount = new List<int>();
             // Pushing each value to its source makes a box the user never touched validate as
             // well.
-            foreach (var item in LayoutRoot.FindChildren<System.Windows.Controls.TextBox>())
+            foreach (var txtBoxItem in LayoutRoot.FindChildren<System.Windows.Controls.TextBox>())
             {
-                if (item is System.Windows.Controls.TextBox)
+                txtBoxItem.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
+
+                if (Validation.GetErrors(txtBoxItem).Count > 0)
                 {
-                    var txtBoxItem = item as System.Windows.Controls.TextBox;
-                    txtBoxItem.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
-
-                    if (Validation.GetErrors(txtBoxItem).Count > 0)
-                    {
-                        ErrorCount.Add(i);
-                        i++;
-                    }
-
-                    CurrentName = txtBoxItem.Text;
+                    ErrorCount.Add(i);
+                    i++;
                 }
+
+                CurrentName = txtBoxItem.Text;
             }
             // Returned even when ErrorCount is not empty.
             DialogResult = true;
