@@ -33,14 +33,10 @@ namespace SampleApp
 
         private void HierarchyTreeView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            string s = e.Property.ToString();
         }
 
         private void OpenDocumentsPaneView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            OpenDocumentsPaneView cur = (OpenDocumentsPaneView)sender;
-            string s = e.Property.ToString();
-
         }
 
         private void Documents_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -51,12 +47,12 @@ namespace SampleApp
             TreeViewItemModel treeViewItem = treeView.SelectedItem as TreeViewItemModel;
             if (treeViewItem!=null)
             {
-                DataGridDocumentViewModel DataItem = treeViewItem.DataItem as DataGridDocumentViewModel;
-                if (DataItem != null)
+                DataGridDocumentViewModel document = treeViewItem.DataItem as DataGridDocumentViewModel;
+                if (document != null)
                 {
                     // Setting ActiveDocument on the item's own tree model keeps the selection tied
                     // to the tree it came from.
-                    treeViewItem.CurrentTreeViewModel.ActiveDocument = DataItem;
+                    treeViewItem.CurrentTreeViewModel.ActiveDocument = document;
                 }
             }
         }

@@ -114,14 +114,14 @@ namespace SampleApp.Dynamic
             // bindings arrive does not matter.
             if (that.Ordinates != null && that.ReportTable != null && that.Ordinates.Count > 0 && that.NumColumns > 0 && that.ReportTable.Columns.Count > 0)
             {
-                string test = string.Empty;
+                string ordinateLabels = string.Empty;
                 // Builds one string of the form "label|child|grandchild," per top-level ordinate.
                 foreach (Ordinate item in that.Ordinates)
                 {
-                    test+=item.OrdinateLabel;
+                    ordinateLabels+=item.OrdinateLabel;
 
-                    test = printChild(item, test);
-                    test += ",";
+                    ordinateLabels = printChild(item, ordinateLabels);
+                    ordinateLabels += ",";
                 }
 
                     element.UpdateLayout();
@@ -147,7 +147,6 @@ namespace SampleApp.Dynamic
 
         private void ordinate_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            string s = e.PropertyName;
         }
 
 
